@@ -204,7 +204,7 @@ namespace Installer
             return folderPath;
         }
 
-        private static void UnZip(string path)
+        internal static void UnZip(string path)
         {
             string zipPath = Path.GetTempFileName();
             // GetTempFileName has already created an empty file, so OpenOrCreate opens it and the
