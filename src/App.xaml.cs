@@ -7,5 +7,9 @@ namespace Installer
     /// </summary>
     public partial class App : Application
     {
+        static App()
+        {
+            Costura.AssemblyLoader.Attach();
+        }
     }
 }

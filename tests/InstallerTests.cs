@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Xunit;
 
@@ -15,8 +16,10 @@ namespace Installer.Tests
         }
 
         [Fact]
-        public void UnZipExtractsTheBundledProgram()
+        public void UnZipExtractsTheBundledProgramWithSharpZipLibServedFromTheExe()
         {
+            Assert.False(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ICSharpCode.SharpZipLib.dll")));
+            Costura.AssemblyLoader.Attach();
             string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(path);
             try
@@ -31,6 +34,12 @@ namespace Installer.Tests
             {
                 Directory.Delete(path, true);
             }
+        }
+
+        [Fact]
+        public void LoaderResolvesUnlistedNameToNull()
+        {
+            Assert.Null(Costura.AssemblyLoader.ResolveAssembly(null, new ResolveEventArgs("Unlisted.Library, Version=1.0.0.0")));
         }
     }
 }
