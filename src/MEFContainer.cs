@@ -15,11 +15,11 @@ namespace Installer
         {
             if (_container == null)
             {
-                var catelog = new AggregateCatalog();
-                catelog.Catalogs.Add(new DirectoryCatalog(Environment.CurrentDirectory));
-                catelog.Catalogs.Add(new AssemblyCatalog(typeof(App).Assembly));
+                var catalog = new AggregateCatalog();
+                catalog.Catalogs.Add(new DirectoryCatalog(Environment.CurrentDirectory));
+                catalog.Catalogs.Add(new AssemblyCatalog(typeof(App).Assembly));
 
-                _container = new CompositionContainer(catelog);
+                _container = new CompositionContainer(catalog);
             }
             try
             {
