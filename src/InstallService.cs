@@ -124,7 +124,7 @@ namespace Installer
             // StartMain launches this shortcut, not the exe. The shortcut is written last in the
             // task, by CreateShortcut(path, path).
             installModel.MainExePath = Path.Combine(path, "考1考学生端.lnk");
-            Task task = new Task(() =>
+            Task installTask = new Task(() =>
             {
                 // Only files directly in path are deleted. Subfolders and their contents stay in
                 // place.
@@ -167,11 +167,11 @@ namespace Installer
                 // Invoke blocks until it has run.
                 Application.Current.Dispatcher.Invoke(new Action(ToInstalled));
             });
-            task.Start();
+            installTask.Start();
 
             // Watchdog: checks installOk once a second. Past the limit it shows the failure
             // message and closes the window, whether or not the install task has finished.
-            Task task2 = new Task(() =>
+            Task watchdogTask = new Task(() =>
             {
                 int i = 0;
                 while(true)
@@ -190,7 +190,7 @@ namespace Installer
                     }
                 }
             });
-            task2.Start();
+            watchdogTask.Start();
         }
 
         private string CreateFolderInAllPrograms()
