@@ -326,12 +326,11 @@ namespace Installer
             long freeSpace = 0;
             hardDiskName += @":\";
 
-            DriveInfo[] s = DriveInfo.GetDrives();
-            foreach (var i in s)
+            foreach (var drive in DriveInfo.GetDrives())
             {
-                if (i.Name == hardDiskName)
+                if (drive.Name == hardDiskName)
                 {
-                    freeSpace = i.TotalFreeSpace / (1024 * 1024 * 1024);
+                    freeSpace = drive.TotalFreeSpace / (1024 * 1024 * 1024);
                 }
             }
 
