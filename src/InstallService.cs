@@ -48,8 +48,8 @@ namespace Installer
             ToQuickInstall();
             // SetCustomInstallPath appends the same folder name, so the custom path starts equal
             // to InstallPath.
-            installModel.InstallPath = defDisk.ToString() + ":\\Program Files\\SolreNoStudent";
-            SetCustomInstallPath(defDisk.ToString() + ":\\Program Files");
+            installModel.InstallPath = defDisk + ":\\Program Files\\SolreNoStudent";
+            SetCustomInstallPath(defDisk + ":\\Program Files");
             installModel.NeedDesktopIcon = true;
         }
 
@@ -85,7 +85,7 @@ namespace Installer
             }
             catch (Exception)
             {
-                installModel.InstallCustomPath = defDisk.ToString() + ":\\Program Files\\SolreNoStudent";
+                installModel.InstallCustomPath = defDisk + ":\\Program Files\\SolreNoStudent";
                 return;
             }
             try
@@ -97,7 +97,7 @@ namespace Installer
             }
             catch (Exception)
             {
-                installModel.InstallCustomPath = defDisk.ToString() + ":\\Program Files\\SolreNoStudent";
+                installModel.InstallCustomPath = defDisk + ":\\Program Files\\SolreNoStudent";
                 return;
             }
 
@@ -110,7 +110,7 @@ namespace Installer
             }
             catch (Exception)
             {
-                installModel.InstallCustomPath = defDisk.ToString() + ":\\Program Files\\SolreNoStudent";
+                installModel.InstallCustomPath = defDisk + ":\\Program Files\\SolreNoStudent";
                 ToCustomInstall();
             }
         }
