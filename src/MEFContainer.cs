@@ -23,13 +23,14 @@ namespace Installer
             }
             try
             {
-                // Composition errors are printed to the console and not rethrown.
+                // Composition errors are printed to the console, then rethrown to the caller.
                 _container.ComposeParts(obj);
             }
             catch (System.ComponentModel.Composition.CompositionException comE)
             {
                 System.Console.WriteLine(comE.ToString());
                 System.Console.ReadLine();
+                throw;
             }
         }
     }
