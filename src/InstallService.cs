@@ -116,8 +116,8 @@ namespace Installer
         }
 
         /// <summary>
-        /// Starts two tasks. One clears top-level files in path, extracts the bundle, writes
-        /// shortcuts, then dispatches ToInstalled. The other is the timeout watchdog.
+        /// Starts two tasks. One deletes the bundle's files from the top of path, extracts the
+        /// bundle, writes shortcuts, then dispatches ToInstalled. The other is the timeout watchdog.
         /// </summary>
         private void Install(string path)
         {
@@ -126,13 +126,19 @@ namespace Installer
             installModel.MainExePath = Path.Combine(path, "考1考学生端.lnk");
             Task installTask = new Task(() =>
             {
-                // Only files directly in path are deleted. Subfolders and their contents stay in
-                // place.
+                // Only files directly in path that the bundle also holds are deleted. The user's
+                // own files, subfolders and their contents stay in place.
                 if(Directory.Exists(path))
                 {
-                    foreach (string filename in Directory.GetFiles(path))
+                    using (var bundle = new ZipFile(new MemoryStream(Properties.Resources.main_zip)))
                     {
-                        File.Delete(filename);
+                        foreach (string filename in Directory.GetFiles(path))
+                        {
+                            if (bundle.FindEntry(Path.GetFileName(filename), true) >= 0)
+                            {
+                                File.Delete(filename);
+                            }
+                        }
                     }
                 }
                 UnZip(path);
