@@ -221,6 +221,7 @@ namespace Installer
             }
             FastZip fastzip = new FastZip();
             fastzip.ExtractZip(zipPath, path, "");
+            File.Delete(zipPath);
         }
 
         /// <summary>
